@@ -164,10 +164,9 @@ namespace ObdaVel.TestConsole
                 return ErrorExitCode;
             }
 
-            // Parsing uses the invariant culture, so the decimal separator is always a dot:
-            // "12.50" parses to 12.5, while "12,50" is read with the comma as a thousands
-            // separator under NumberStyles.Any and yields 1250.
-            if (!double.TryParse(args[3], NumberStyles.Any, CultureInfo.InvariantCulture, out double amount))
+            // Parsing uses the invariant culture without thousands separators, so the decimal
+            // separator is always a dot: "12.50" parses to 12.5, while "12,50" is rejected.
+            if (!double.TryParse(args[3], NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double amount))
             {
                 ShowError("Importe invalido.");
                 return ErrorExitCode;
@@ -208,7 +207,7 @@ namespace ObdaVel.TestConsole
                 return ErrorExitCode;
             }
 
-            if (!double.TryParse(args[1], NumberStyles.Any, CultureInfo.InvariantCulture, out double amount))
+            if (!double.TryParse(args[1], NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double amount))
             {
                 ShowError("Importe invalido.");
                 return ErrorExitCode;

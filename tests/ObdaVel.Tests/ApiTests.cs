@@ -43,6 +43,7 @@ namespace ObdaVel.Tests
             Assert.Contains("Resultado...........: 1\nEstado..............: processed", cobro.Salida);
             Assert.Contains("TipoTarjeta.........: Credito\nMarcaTarjeta........: visa\nCuotas..............: 3\nImporte.............: 12.50", cobro.Salida);
             Assert.Contains("ExternalReference...: REF-COBRO", order.Salida);
+            Assert.Equal((1, "ERROR\nImporte invalido.\n"), Consola.Ejecutar(url, "cobrar", Token, "POINT-PDV-01", "12,50", "REF-COMA"));
         }
 
         [Fact]

@@ -29,6 +29,7 @@ namespace ObdaVel.Tests
             Assert.Contains("\n{\"type\":\"point\",\"external_reference\":\"REF-1\",\"description\":\"REF-1\",\"transactions\":{\"payments\":[{\"amount\":\"12.50\"}]},\"config\":{\"point\":{\"terminal_id\":\"TERM-1\"},\"payment_method\":{\"default_type\":\"debit_card\"}}}\n", conMedio.Salida);
             Assert.Contains("\"config\":{\"point\":{\"terminal_id\":\"TERM-1\"}}}\n", sinMedio.Salida);
             Assert.Equal((1, "ERROR\nImporte invalido.\n"), importeInvalido);
+            Assert.Equal((1, "ERROR\nImporte invalido.\n"), Consola.Ejecutar(null, "payload", "12,5", "REF-1", "TERM-1"));
         }
     }
 }
